@@ -32,7 +32,7 @@ namespace KAcRPePlBD.AppServer
             }
 
             new SqliteCommand("CREATE TABLE PROGRAMAS (CODIGO, PATH); CREATE TABLE BITACORA (EMPRESA, OPERACION, DATO)", Conexion).ExecuteNonQuery();
-            AddServiceEndpoint(typeof(IKAcRPePlWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/KAcRPePlWCF");
+            AddServiceEndpoint(typeof(IKAcRPePlWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + puerto + "/KAcRPePlWCF");
         }
 
         public static Servidor Iniciar(int puerto, string usuario, string clave)
