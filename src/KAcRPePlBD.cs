@@ -153,7 +153,7 @@ namespace KAcRPePlBD
 
                 Params = "";
 
-                return (object)(_data);
+                return _data;
 
             }
             catch (FaultException ex)
@@ -171,7 +171,7 @@ namespace KAcRPePlBD
 
                 Params = "";
 
-                return (object)(_data);
+                return _data;
             }
             catch (System.TimeoutException ex)
             {
@@ -182,7 +182,7 @@ namespace KAcRPePlBD
 
                 Params = "";
 
-                return (object)(_data);
+                return _data;
 
             }
             catch (System.Exception ex)
@@ -209,7 +209,7 @@ namespace KAcRPePlBD
             try
             {
 
-                return (object)(com.AS_DataRequest(ProviderName, _data));
+                return com.AS_DataRequest(ProviderName, _data);
 
             }
             catch (FaultException ex)
@@ -223,7 +223,7 @@ namespace KAcRPePlBD
 
                 InicializaServer();
 
-                return (object)(com.AS_DataRequest(ProviderName, _data));
+                return com.AS_DataRequest(ProviderName, _data);
 
             }
             catch (System.TimeoutException ex)
@@ -246,7 +246,7 @@ namespace KAcRPePlBD
         {
             try
             {
-                return (object)(com.AS_GetProviderNames());
+                return com.AS_GetProviderNames();
 
             }
             catch (FaultException ex)
@@ -260,7 +260,7 @@ namespace KAcRPePlBD
 
                 InicializaServer();
 
-                return (object)(com.AS_GetProviderNames());
+                return com.AS_GetProviderNames();
 
             }
             catch (System.TimeoutException ex)
@@ -283,7 +283,7 @@ namespace KAcRPePlBD
         {
             try
             {
-                return (object)(com.AS_GetParams(ProviderName, ref OwnerData));
+                return com.AS_GetParams(ProviderName, ref OwnerData);
 
             }
             catch (FaultException ex)
@@ -297,7 +297,7 @@ namespace KAcRPePlBD
 
                 InicializaServer();
 
-                return (object)(com.AS_GetParams(ProviderName, ref OwnerData));
+                return com.AS_GetParams(ProviderName, ref OwnerData);
 
             }
             catch (System.TimeoutException ex)
@@ -319,7 +319,7 @@ namespace KAcRPePlBD
         {
             try
             {
-                return (object)(com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData));
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
 
             }
             catch (FaultException ex)
@@ -334,7 +334,7 @@ namespace KAcRPePlBD
 
                 InicializaServer();
 
-                return (object)(com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData));
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
 
             }
             catch (System.TimeoutException ex)
