@@ -659,12 +659,6 @@ namespace KAcRPePlBD
             object[] a_data;
             object[] _data;
             int wi_result;
-            object[] a_data1;
-            object[] _data1;
-            int wi_result1;
-            object[] a_data2;
-            object[] _data2;
-            int wi_result2;
             try
             {
                 a_data = (object[])pDataIN;
@@ -686,26 +680,26 @@ namespace KAcRPePlBD
 
                 InicializaServer();
 
-                a_data1 = (object[])pDataIN;
+                a_data = (object[])pDataIN;
 
-                wi_result1 = com.EjecutarSQL(a_data1, out _data1, out pStError);
+                wi_result = com.EjecutarSQL(a_data, out _data, out pStError);
 
-                pDataOUT = _data1;
+                pDataOUT = _data;
 
-                return wi_result1;
+                return wi_result;
             }
             catch (System.TimeoutException ex)
             {
 
                 InicializaServer();
 
-                a_data2 = (object[])pDataIN;
+                a_data = (object[])pDataIN;
 
-                wi_result2 = com.EjecutarSQL(a_data2, out _data2, out pStError);
+                wi_result = com.EjecutarSQL(a_data, out _data, out pStError);
 
-                pDataOUT = _data2;
+                pDataOUT = _data;
 
-                return wi_result2;
+                return wi_result;
             }
             catch (System.Exception ex)
             {
