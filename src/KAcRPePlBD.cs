@@ -10,7 +10,7 @@ namespace KAcRPePlBD
     [System.Runtime.InteropServices.Guid("AB5804BE-F9D1-44E2-8B57-89234DAFC0EB")]
     public interface IKAcRPePl
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -39,8 +39,8 @@ namespace KAcRPePlBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_Servidor;
+        string g_Servicio;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public KAcRPePl()
         {
@@ -49,18 +49,18 @@ namespace KAcRPePlBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
 
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Servicio = pStServicio;
 
-            com = new ServiceWrapper<IKAcRPePlWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKAcRPePlWCF>(pStServidor, pStServicio).Channel;
 
         }
 
